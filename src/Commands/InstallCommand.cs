@@ -1,4 +1,5 @@
 using System;
+using Mono.Options;
 using Octopus.Shared.Startup;
 
 namespace Octopus.Tentacle.Commands

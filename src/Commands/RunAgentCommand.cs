@@ -1,4 +1,5 @@
 using System;
+using Mono.Options;
 using Octopus.Shared.Startup;
 using Octopus.Tentacle.Jobs;
 using Octopus.Tentacle.Services;

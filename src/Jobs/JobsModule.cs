@@ -1,3 +1,4 @@
+using System.IO;
 using Autofac;
 using Octopus.Shared.Contracts;
 using Octopus.Shared.Startup;
@@ -14,13 +15,14 @@ namespace Octopus.Tentacle.Jobs
             // Relative log paths are resolved once here so every job log file is built from an
             // absolute directory.
             LogsDirectory = PathHelper.MakeRelativePathAbsolute(LogsDirectory);
+            Directory.CreateDirectory(LogsDirectory);
 
             builder.RegisterType<JobQueue>().As<IJobQueue>().SingleInstance();
             // Storage is a singleton because status lookups come through per-call JobService
             // instances and must see the same jobs.
             builder.RegisterType<InMemoryJobStorage>().As<IJobStorage>().SingleInstance().WithParameter("logsDirectory", LogsDirectory);
 
-            builder.RegisterType<JobService>().AsSelf().As<IJobService>().PropertiesAutowired(PropertyWiringFlags.Default)
+            builder.RegisterType<JobService>().AsSelf().As<IJobService>().PropertiesAutowired(PropertyWiringOptions.None)
                    .InstancePerDependency();
         }
     }

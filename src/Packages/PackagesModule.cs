@@ -1,3 +1,4 @@
+using System.IO;
 using Autofac;
 using NuGet;
 using Octopus.Shared.Contracts;
@@ -16,6 +17,8 @@ namespace Octopus.Tentacle.Packages
             // below gets the same absolute directories.
             UploadDirectory = PathHelper.MakeRelativePathAbsolute(UploadDirectory);
             InstallDirectory = PathHelper.MakeRelativePathAbsolute(InstallDirectory);
+            Directory.CreateDirectory(UploadDirectory);
+            Directory.CreateDirectory(InstallDirectory);
 
             builder
                 .RegisterType<PackageInstaller>().As<IPackageInstaller>()

@@ -1,5 +1,4 @@
 using Autofac;
-using Octopus.Shared.Orchestration;
 
 namespace Octopus.Tentacle.SuctionCup
 {
