@@ -85,6 +85,9 @@ namespace Octopus.Tentacle.Services
             host.Credentials.ClientCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.Custom;
             host.Credentials.ClientCertificate.Authentication.CustomCertificateValidator = new CertificateValidator(store.FindCertificate("cn=Octopus Portal"), log);
             host.Credentials.ClientCertificate.Authentication.RevocationMode = X509RevocationMode.NoCheck;
+            // Mono leaves the credentials out of the description's behaviours (.NET puts them there).
+            if (host.Description.Behaviors.Find<ServiceCredentials>() == null)
+                host.Description.Behaviors.Add(host.Credentials);
             // Open is called before the host goes into the list, so a host that fails to open is
             // never closed by Stop.
             host.Open();
