@@ -41,7 +41,6 @@ namespace Tests
         {
             var p = Start(args);
             p.WaitForExit();
-            p.WaitForExit(); // lets the asynchronous output readers finish
             return p.ExitCode;
         }
 

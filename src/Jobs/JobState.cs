@@ -17,12 +17,10 @@ namespace Octopus.Tentacle.Jobs
 
         public JobState(JobTicket ticket, string logFile)
         {
-            Ticket = ticket;
             this.logFile = logFile;
             State = JobQueueState.Queued;
         }
 
-        public JobTicket Ticket { get; private set; }
         public IJob Job { get; private set; }
         public JobQueueState State { get; private set; }
         public string ErrorMessage { get; set; }

@@ -100,11 +100,6 @@ namespace Octopus.Shared.Contracts
 
         [DataMember]
         public Guid Reference { get; private set; }
-
-        public override string ToString()
-        {
-            return Reference.ToString();
-        }
     }
 
     [DataContract]

@@ -10,6 +10,7 @@ using Autofac.Builder;
 using Autofac.Features.Metadata;
 using log4net;
 using Mono.Options;
+using Octopus.Tentacle;
 using Module = Autofac.Module;
 
 namespace Octopus.Shared.Startup
@@ -173,8 +174,7 @@ namespace Octopus.Shared.Startup
 
         public void Install(ServiceOptions options)
         {
-            var exePath = new Uri(options.Assembly.CodeBase).LocalPath;
-            Sc(string.Format("create \"{0}\" binPath= \"{1}\" start= auto", options.Name, exePath), true);
+            Sc(string.Format("create \"{0}\" binPath= \"{1}\" start= auto", options.Name, options.Assembly.FullLocalPath()), true);
             Sc(string.Format("description \"{0}\" \"{1}\"", options.Name, options.Description), true);
             log.InfoFormat("Service '{0}' installed", options.Name);
         }
