@@ -111,9 +111,18 @@ namespace Tests
         public void Dispose()
         {
             // Ends every process started from this folder: the guardian and the agents it launched.
-            using (var kill = Process.Start("pkill", "-f " + Folder))
-                kill.WaitForExit();
+            // Waits for them to end, so that the next test finds the port free.
+            Until(() => Pkill() == 1, 10, "the processes to end");
             Directory.Delete(Folder, true);
+        }
+
+        int Pkill()
+        {
+            using (var pkill = Process.Start("pkill", "-f " + Folder))
+            {
+                pkill.WaitForExit();
+                return pkill.ExitCode;
+            }
         }
     }
 }
