@@ -25,7 +25,7 @@ namespace Tests
     /// </summary>
     public class AgentTests : IClassFixture<AgentFixture>
     {
-        static readonly X509Certificate2 Portal = new CertificateStore().FindCertificate("cn=Octopus Portal");
+        internal static readonly X509Certificate2 Portal = new CertificateStore().FindCertificate("cn=Octopus Portal");
         readonly AgentFixture agent;
 
         public AgentTests(AgentFixture agent)
@@ -123,7 +123,7 @@ namespace Tests
             Assert.Contains("outside the upload directory", outside.Message);
         }
 
-        PackageExistance Upload(string file, string id, string version)
+        internal static PackageExistance Upload(string file, string id, string version)
         {
             var packages = Caller.Program.Connect<IPackageService>(AgentProcess.Url, Portal);
             var existance = packages.BeginUpload(new PackageMetadata(id, version) { Size = new FileInfo(file).Length });
@@ -131,7 +131,7 @@ namespace Tests
             return existance;
         }
 
-        static JobStatus Deploy(string id, string version, params Variable[] variables)
+        internal static JobStatus Deploy(string id, string version, params Variable[] variables)
         {
             var jobs = Caller.Program.Connect<IJobService>(AgentProcess.Url, Portal);
             var ticket = jobs.DeployPackage(new DeploymentRequest { Package = new PackageMetadata(id, version), Variables = variables.ToList() });
