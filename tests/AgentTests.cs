@@ -119,6 +119,13 @@ namespace Tests
             var tooMany = Assert.Throws<FaultException<ExceptionDetail>>(() => packages.UploadChunk(new byte[6]));
             Assert.Contains("more bytes than expected", tooMany.Message);
 
+            packages.BeginUpload(new PackageMetadata("Short", "1.0.0") { Size = 10 });
+            packages.UploadChunk(new byte[4]);
+            packages.BeginUpload(new PackageMetadata("Next", "1.0.0") { Size = 3 });
+            packages.UploadChunk(new byte[3]);
+            Assert.Equal(4, new FileInfo(Path.Combine(agent.Folder, "Upload", "Short.1.0.0.nupkg")).Length);
+            Assert.Equal(3, new FileInfo(Path.Combine(agent.Folder, "Upload", "Next.1.0.0.nupkg")).Length);
+
             var outside = Assert.Throws<FaultException<ExceptionDetail>>(() => packages.BeginUpload(new PackageMetadata("../../Escape", "1.0.0")));
             Assert.Contains("outside the upload directory", outside.Message);
         }

@@ -31,8 +31,9 @@ namespace Tests
 
             var newest = Path.Combine(installed, "Octopus.Tentacle.2.0.0.0", "Tentacle.exe");
             Assert.Equal(new[] { newest + " /agent", newest + " /agent" }, fakes.Launched);
-            // 5 s between checks; the relaunch 10 s after the first start waits 60 s first.
-            Assert.Equal(new[] { 5000, 5000, 60000 }, fakes.Slept);
+            // 5 s between checks; the relaunch 10 s after the first start waits 60 s first; no
+            // agent is launched after the stop.
+            Assert.Equal(new[] { 5000, 5000, 60000, 5000, 60000 }, fakes.Slept);
         }
 
         [Fact]
@@ -66,7 +67,7 @@ namespace Tests
 
         /// <summary>
         /// Sleep, clock and launcher: each launched agent has exited by the next check; the clock
-        /// moves 10 s a reading; the guardian is stopped on the third sleep.
+        /// moves 10 s a reading; the guardian is stopped on the fourth sleep.
         /// </summary>
         class Fakes : ISleep, IClock, ILaunchProcesses, IProcess
         {
@@ -78,7 +79,7 @@ namespace Tests
             public void For(int milliseconds)
             {
                 Slept.Add(milliseconds);
-                if (Slept.Count == 3) Guardian.Stop();
+                if (Slept.Count == 4) Guardian.Stop();
             }
 
             public DateTime GetUtcTime()

@@ -11,13 +11,14 @@ namespace Octopus.Tentacle.Packages
     {
         FileStream stream;
         long expectedSize;
-        int bytesReceived;
+        long bytesReceived;
         string fileName;
 
         public string UploadDirectory { get; set; }
 
         public PackageExistance BeginUpload(PackageMetadata metadata)
         {
+            CloseFileStream();
             fileName = Path.Combine(
                 UploadDirectory,
                 string.Format("{0}.{1}.nupkg", metadata.PackageId, metadata.Version));
@@ -39,16 +40,18 @@ namespace Octopus.Tentacle.Packages
             bytesReceived += data.Length;
 
             // The stream closes only once the declared size is reached; an upload that stops short
-            // stays open until Dispose.
+            // stays open until the next BeginUpload or Dispose.
             if (bytesReceived < expectedSize)
                 return;
 
             CloseFileStream();
-            // Overflow is reported after the extra bytes were already written and the file closed.
+            // Overflow is reported after the extra bytes were already written; the file is then
+            // closed and deleted.
             if (bytesReceived > expectedSize)
+            {
+                File.Delete(fileName);
                 throw new InvalidDataException("Error: got more bytes than expected");
-            // bytesReceived is an int, so sizes above int.MaxValue wrap before reaching
-            // expectedSize.
+            }
             bytesReceived = 0;
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 
 namespace Octopus.Tentacle.SuctionCup
@@ -14,7 +15,7 @@ namespace Octopus.Tentacle.SuctionCup
         }
     }
 
-    public class ProcessWrapper : IProcess
+    public class ProcessWrapper : IProcess, IDisposable
     {
         private readonly Process process;
 
@@ -24,5 +25,10 @@ namespace Octopus.Tentacle.SuctionCup
         }
 
         public bool HasExited { get { return process.HasExited; } }
+
+        public void Dispose()
+        {
+            process.Dispose();
+        }
     }
 }

@@ -31,7 +31,8 @@ namespace Octopus.Tentacle.SuctionCup
         public void Start()
         {
             // Start resets the flag, so Stop only takes effect when called during the loop. Stop
-            // is noticed within one 5-second sleep, or after the 60-second backoff.
+            // is noticed within one 5-second sleep, or after the 60-second backoff, and no agent is
+            // launched after it.
             stopped = false;
             IProcess agent = null;
             var lastAgentStart = DateTime.MinValue;
@@ -58,6 +59,12 @@ namespace Octopus.Tentacle.SuctionCup
                         log.Warn("The Tentacle process needed to be restarted within 30 seconds of first being started, suggesting it crashed quickly. Please check the logs on the Tentacle server if this continues.");
                         sleep.For(60000);
                     }
+
+                    var exitedAgent = agent as IDisposable;
+                    if (exitedAgent != null)
+                        exitedAgent.Dispose();
+                    if (stopped)
+                        break;
 
                     agent = launcher.Start(latestTentacle, "/agent");
                     lastAgentStart = clock.GetUtcTime();
