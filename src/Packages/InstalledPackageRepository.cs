@@ -27,8 +27,7 @@ namespace Octopus.Tentacle.Packages
         {
             // Directories whose names carry no numeric version suffix are skipped rather than
             // reported.
-            return from path in fileSystem.EnumerateDirectories(installedPackagesDirectory)
-                   let directory = path
+            return from directory in fileSystem.EnumerateDirectories(installedPackagesDirectory)
                    let name = Path.GetFileName(directory)
                    let nameMatch = PackageNameRegex.Match(name)
                    where nameMatch.Success

@@ -5,6 +5,6 @@ namespace Octopus.Tentacle.Integration.Iis
         /// <summary>
         /// The returned bool reports the outcome of overwriting the site's home directory.
         /// </summary>
-        bool OverwriteHomeDirectory(string iisWebSiteName, string path);
+        bool OverwriteHomeDirectory(string iisWebSiteNameAndVirtualDirectory, string path);
     }
 }

@@ -28,8 +28,7 @@ namespace Octopus.Tentacle.Jobs.Upgrade
 
         public override string ToString()
         {
-            // The format string has no placeholder, so the ticket is never shown.
-            return string.Format("Upgrade to latest Tentacle", Ticket);
+            return "Upgrade to latest Tentacle";
         }
     }
 }
